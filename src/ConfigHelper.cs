@@ -26,12 +26,12 @@ namespace EvteBex
         private static Logger logger = LogManager.GetLogger("CoreService");
 
         /// <summary>
-        /// The directory of the running process's main module; AtualizaArquivoConfig creates the
-        /// file here.
+        /// The directory of EvteBex.exe, where CurrentConfigSource reads Config.ini; AtualizaArquivoConfig
+        /// creates the file here.
         /// </summary>
         public static string ServiceDirectory()
         {
-            return Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+            return Application.StartupPath;
         }
 
         public static string GetConfigIpBD()

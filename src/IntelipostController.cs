@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using EvteBex.Intelipost;
 using RestSharp;
 using System;
 using System.Collections.Generic;

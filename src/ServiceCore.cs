@@ -53,6 +53,7 @@ namespace EvteBex
                 }
 
                 serviceHostControl = value;
+                AutoUpdate.ServiceHostControl = value;
             }
         }
 

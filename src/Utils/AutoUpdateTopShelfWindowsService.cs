@@ -11,7 +11,7 @@ namespace EvteBex.Utils
     {
         public string ServiceGUID;
         private static Logger logger = LogManager.GetLogger("AutoUpdate");
-        private readonly HostControl ServiceHostControl;
+        public HostControl ServiceHostControl;
         private readonly HostSettings ServiceHostSettings;
         private wyDay.Controls.AutomaticUpdaterBackend AutoUpdate;
         private String Enter = Environment.NewLine;
