@@ -1,0 +1,10 @@
+-- Part of the SQL Server stand-in: stores what the send of a Reinf event gave back; a row with a
+-- batch id then waits in REINF_CONSULTAS_PENDENTES.
+-- PARAMETERS: @REINF_CONTEUDO, @XML_TX2, @XML_ASSINADO, @LOTE, @MENSAGEM_ESOCIAL, @MENSAGEM_ERRO
+UPDATE REINF_CONTEUDO
+SET XML_TX2 = @XML_TX2, XML_ASSINADO = @XML_ASSINADO, LOTE = NULLIF(@LOTE, ''), MENSAGEM_ENVIO = @MENSAGEM_ESOCIAL,
+    MENSAGEM_ERRO = NULLIF(@MENSAGEM_ERRO, ''), CONSULTA_PENDENTE = CASE WHEN NULLIF(@LOTE, '') IS NULL THEN 'N' ELSE 'S' END
+WHERE ID = @REINF_CONTEUDO;
+SELECT ID, Empresa_Usuaria, Tipo_Ambiente, Inscricao_Federal_Transmissor, Inscricao_Federal_Certificado, Certificado, TX2
+FROM REINF_CONTEUDO
+WHERE ID = @REINF_CONTEUDO;

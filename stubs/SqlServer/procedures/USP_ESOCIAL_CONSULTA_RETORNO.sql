@@ -1,0 +1,10 @@
+-- Part of the SQL Server stand-in: stores the result of a eSocial batch query (its events as XML);
+-- once the batch is processed the row leaves the pending queries.
+-- PARAMETERS: @ESOCIAL_ENFILEIRAMENTO_LOTE_EVENTO, @PROTOCOLO, @MENSAGEM, @STATUS, @MENSAGEM_ERRO, @EVENTOS
+UPDATE ESOCIAL_ENFILEIRAMENTO_LOTE_EVENTO
+SET PROTOCOLO = @PROTOCOLO, MENSAGEM = @MENSAGEM, STATUS = @STATUS, MENSAGEM_ERRO = NULLIF(@MENSAGEM_ERRO, ''), EVENTOS = @EVENTOS,
+    CONSULTA_PENDENTE = CASE WHEN @STATUS = 'Processado' THEN 'N' ELSE 'S' END
+WHERE ID = @ESOCIAL_ENFILEIRAMENTO_LOTE_EVENTO;
+SELECT ID, LOTE AS Lote, Empresa_Usuaria, Tipo_Ambiente, Inscricao_Federal_Transmissor, Certificado, Inscricao_Federal_Certificado
+FROM ESOCIAL_ENFILEIRAMENTO_LOTE_EVENTO
+WHERE ID = @ESOCIAL_ENFILEIRAMENTO_LOTE_EVENTO;
