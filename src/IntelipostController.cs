@@ -168,9 +168,9 @@ namespace EvteBex
                             catch (Exception ex)
                             {
                                 // Turns a local failure into an API-style error so save() records
-                                // the text on the row. This relies on messages holding at least
-                                // one entry.
+                                // the text on the row.
                                 retornoUrlEtiqueta.status = "ERROR";
+                                retornoUrlEtiqueta.messages = new[] { new MessageIntelipostResponse() };
                                 retornoUrlEtiqueta.messages[0].text = String.Format("Erro ao inserir etiqueta na tabela ROBOS_ETIQUETAS do pedido  {0} Message:{1}", item.Pedido, ex.Message);
                                 logger.Error(ex.Message);
                             }
