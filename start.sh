@@ -2,13 +2,13 @@
 # Builds EvteBex and starts it in the console under Mono, with the stand-ins that it needs (README):
 # the SQL Server stand-in on port 1433 (data in $ERP_DATA, by default ./erp.db, kept between runs),
 # a certificate for the Reinf/eSocial stand-ins ($CERTIFICADO, by default EMPRESA TESTE LTDA) and
-# the Intelipost stand-in on port 8089, which Config.ini is pointed at.
+# the Intelipost and FullPoints stand-ins on ports 8089 and 9191, which Config.ini is pointed at.
 # Extra arguments go to EvteBex.exe (for instance: ./start.sh install). Ctrl+C stops it all.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
 service=$root/src/bin/Debug/net48
-for project in src/EvteBex.csproj stubs/SqlServer/SqlServer.csproj stubs/Intelipost/Intelipost.csproj; do
+for project in src/EvteBex.csproj stubs/SqlServer/SqlServer.csproj stubs/Intelipost/Intelipost.csproj stubs/FullPoints/FullPoints.csproj; do
   dotnet build "$project" -nologo -v quiet
 done
 stubs/SpedClientX/make-certificate.sh "${CERTIFICADO:-EMPRESA TESTE LTDA}"
@@ -35,6 +35,9 @@ dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "${ERP_DATA:-$root/erp.db
 dotnet stubs/Intelipost/bin/Debug/net10.0/Intelipost.dll "${INTELIPOST_KEY:-CHAVE-INTELIPOST}" 8089 & pids+=($!)
 set_config Intelipost Url http://127.0.0.1:8089/api/v1/
 set_config Intelipost Chave "${INTELIPOST_KEY:-CHAVE-INTELIPOST}"
+dotnet stubs/FullPoints/bin/Debug/net10.0/FullPoints.dll "${FULLPOINTS_TOKEN:-TOKEN-FULLPOINTS}" 9191 & pids+=($!)
+set_config FullPoints UrlBase http://127.0.0.1:9191/api/ExecuteCustomAction/ExecuteAction
+set_config FullPoints Token "${FULLPOINTS_TOKEN:-TOKEN-FULLPOINTS}"
 
 cd "$service"
 MONO_IOMAP=all mono EvteBex.exe "$@"

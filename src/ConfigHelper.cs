@@ -115,6 +115,16 @@ namespace EvteBex
             return CurrentConfigSource.Configs["FullPoints"].GetBoolean("SendPointsTransactions");
         }
 
+        public static string GetConfigUrlBaseFullPoints()
+        {
+            return CurrentConfigSource.Configs["FullPoints"].Get("UrlBase");
+        }
+
+        public static string GetConfigTokenFullPoints()
+        {
+            return CurrentConfigSource.Configs["FullPoints"].Get("Token");
+        }
+
         public static Boolean GetConfigEnabledFullPointsImportNewAccounts()
         {
             return CurrentConfigSource.Configs["FullPoints"].GetBoolean("ImportNewAccounts");

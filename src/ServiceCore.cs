@@ -166,7 +166,9 @@ namespace EvteBex
         {
             if (ConfigHelper.GetConfigEnabledFullPointsSendPointsTransactions())
             {
-                IJobDetail job = JobBuilder.Create<Jobs.FullPoints.SendPointsTransactions>().WithIdentity("SendPointsTransactions", "FullPoints").Build();
+                IJobDetail job = JobBuilder.Create<Jobs.FullPoints.SendPointsTransactions>().WithIdentity("SendPointsTransactions", "FullPoints")
+                    .UsingJobData("UrlBase", ConfigHelper.GetConfigUrlBaseFullPoints())
+                    .UsingJobData("Token", ConfigHelper.GetConfigTokenFullPoints()).Build();
                 ITrigger trigger = TriggerBuilder.Create()
                     .WithIdentity("A cada 30 Segundos - SendPointsTransactions")
                     .WithSimpleSchedule(a =>
