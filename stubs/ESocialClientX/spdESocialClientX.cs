@@ -1,6 +1,5 @@
 // Stand-in for the ESocialClientX COM component (see stubs/SpedClientX/SpedClient.cs): the coclasses that
 // join the interfaces in src/ESocialClientX.
-using System.Linq;
 using SpedClientX;
 
 namespace ESocialClientX
@@ -18,42 +17,27 @@ namespace ESocialClientX
 
         public IspdRetConsultarLote ConsultarLoteEventos(string lote)
         {
-            return new spdRetConsultarLote(Servico.Consultar(lote));
+            var resultado = Servico.Consultar(lote);
+            return new spdRetConsultarLote { NumeroProtocolo = resultado.NumeroProtocolo, Mensagem = resultado.Mensagem, Status = resultado.Status, Eventos = resultado.Eventos };
         }
     }
 
-    public class spdRetEnviarLoteEventos : IspdRetEnviarLoteEventos
+    public class spdRetEnviarLoteEventos : SpedEnvioResultado, IspdRetEnviarLoteEventos { }
+
+    public class spdRetConsultarLote : SpedLoteResultado, IspdRetConsultarLote
     {
-        public string IdLote { get; set; }
-        public string Mensagem { get; set; }
+        public spdRetConsultarLoteItem this[int aIndex] => new spdRetConsultarLoteItem(Eventos[aIndex]);
     }
 
-    public class spdRetConsultarLote : IspdRetConsultarLote
+    public class spdRetConsultarLoteItem : SpedEventoResultado, IspdRetConsultarLoteItem
     {
-        private readonly SpedLoteResultado lote;
-        public spdRetConsultarLote(SpedLoteResultado resultado) { lote = resultado; }
-        public string NumeroProtocolo => lote.NumeroProtocolo;
-        public string Mensagem => lote.Mensagem;
-        public string Status => lote.Status;
-        public int Count() => lote.Eventos.Count;
-        public spdRetConsultarLoteItem this[int aIndex] => new spdRetConsultarLoteItem(lote.Eventos[aIndex]);
+        public spdRetConsultarLoteItem(SpedEventoResultado evento)
+        {
+            (IdEvento, NumeroRecibo, cStat, Status, Ocorrencias) = (evento.IdEvento, evento.NumeroRecibo, evento.cStat, evento.Status, evento.Ocorrencias);
+        }
+
+        public spdRetConsultarLoteOcorrencia this[int aIndex] => new spdRetConsultarLoteOcorrencia { Codigo = Ocorrencias[aIndex][0], Descricao = Ocorrencias[aIndex][1] };
     }
 
-    public class spdRetConsultarLoteItem : IspdRetConsultarLoteItem
-    {
-        private readonly SpedEventoResultado evento;
-        public spdRetConsultarLoteItem(SpedEventoResultado resultado) { evento = resultado; }
-        public string NumeroRecibo => evento.NumeroRecibo;
-        public string IdEvento => evento.IdEvento;
-        public string cStat => evento.cStat;
-        public string Status => evento.Status;
-        public int Count() => evento.Ocorrencias.Count;
-        public spdRetConsultarLoteOcorrencia this[int aIndex] => new spdRetConsultarLoteOcorrencia { Codigo = evento.Ocorrencias[aIndex][0], Descricao = evento.Ocorrencias[aIndex][1] };
-    }
-
-    public class spdRetConsultarLoteOcorrencia : IspdRetConsultarLoteOcorrencia
-    {
-        public string Codigo { get; set; }
-        public string Descricao { get; set; }
-    }
+    public class spdRetConsultarLoteOcorrencia : SpedOcorrencia, IspdRetConsultarLoteOcorrencia { }
 }

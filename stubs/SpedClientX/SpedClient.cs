@@ -110,16 +110,37 @@ namespace SpedClientX
         protected SpedService Servico => new SpedService(Root);
     }
 
+    /// <summary>What the service answered for one event; the coclasses of each component read it.</summary>
     public class SpedEventoResultado
     {
-        public string IdEvento, NumeroRecibo, cStat, Status;
+        public string IdEvento { get; set; }
+        public string NumeroRecibo { get; set; }
+        public string cStat { get; set; }
+        public string Status { get; set; }
         public List<string[]> Ocorrencias = new List<string[]>();
+        public int Count() => Ocorrencias.Count;
     }
 
+    /// <summary>What the service answered for one batch.</summary>
     public class SpedLoteResultado
     {
-        public string NumeroProtocolo, Mensagem, Status;
+        public string NumeroProtocolo { get; set; }
+        public string Mensagem { get; set; }
+        public string Status { get; set; }
         public List<SpedEventoResultado> Eventos = new List<SpedEventoResultado>();
+        public int Count() => Eventos.Count;
+    }
+
+    public class SpedEnvioResultado
+    {
+        public string IdLote { get; set; }
+        public string Mensagem { get; set; }
+    }
+
+    public class SpedOcorrencia
+    {
+        public string Codigo { get; set; }
+        public string Descricao { get; set; }
     }
 
     /// <summary>
