@@ -115,7 +115,7 @@ namespace SqlServerStandIn
             try
             {
                 var variables = new Dictionary<string, object>(parameters.Select(p => KeyValuePair.Create(Key(p.Name), p.Value)), StringComparer.OrdinalIgnoreCase);
-                RunProcedure(name, variables, reply);
+                RunProcedure(database.Procedure(name) ?? throw new KeyNotFoundException($"Could not find stored procedure '{name}'."), variables, reply);
                 var ordinal = 0;
                 foreach (var output in parameters.Where(p => p.Output))
                 {
@@ -147,9 +147,8 @@ namespace SqlServerStandIn
             reply.Value(kind, 4, Convert(value, kind));
         }
 
-        private void RunProcedure(string name, Dictionary<string, object> variables, TdsWriter reply)
+        private void RunProcedure((List<string> Parameters, string Body) procedure, Dictionary<string, object> variables, TdsWriter reply)
         {
-            var procedure = database.Procedure(name) ?? throw new KeyNotFoundException($"Could not find stored procedure '{name}'.");
             variables["@RETURN_VALUE"] = 0L;
             foreach (var statement in TSql.Split(procedure.Body))
             {
@@ -170,7 +169,7 @@ namespace SqlServerStandIn
                 {
                     arguments[procedure.Parameters[i]] = Evaluate(call.Value.Arguments[i], variables);
                 }
-                RunProcedure(call.Value.Name, arguments, reply);
+                RunProcedure(procedure, arguments, reply);
                 reply.Done(0, 0, true, 0xFE);
                 return false;
             }
