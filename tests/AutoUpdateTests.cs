@@ -38,10 +38,12 @@ namespace EvteBex.Tests
         }
 
         [Fact]
-        public void MissingSourceLeavesTheServiceRunning()
+        public void MissingSourceLogsTheFailedCheckAndLeavesTheServiceRunning()
         {
+            var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "AutoUpdate.log");
+            var logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
             Assert.Equal(0, RunCheck(null).Stops);
-            Assert.False(Program.CurrentWindowsServiceCore.AutoUpdate.FechandoParaInstalar);
+            Assert.Contains("Falha ao verificar a existência de novas Versões", File.ReadAllText(log).Substring(logged));
         }
     }
 }

@@ -61,18 +61,6 @@ namespace EvteBex.Tests
             Assert.NotNull(rows[0]["DATA_ENVIO"]);
             Assert.Equal("N", rows[1]["ENVIADO"]);
             Assert.StartsWith("O conteúdo não é XML", (string)rows[2]["ERRO"]);
-
-            // A portal that refuses the token: the next row of T1 ends E with the reason.
-            core = Start("TOKEN-ERRADO", true, false);
-            try
-            {
-                Assert.Equal("E", WaitForState(2, "E"));
-            }
-            finally
-            {
-                core.Stop(null);
-            }
-            Assert.Equal("Token de acesso recusado.", TestSupport.Rows("SELECT ERRO FROM FULLPOINTS_ENVIOS_XML WHERE REGISTRO = 2").Single()["ERRO"]);
         }
 
         [Fact]

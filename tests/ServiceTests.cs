@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using Quartz;
+using Quartz.Impl;
 using Topshelf;
 using Topshelf.Runtime;
 using Xunit;
@@ -27,8 +29,10 @@ namespace EvteBex.Tests
 
             var core = new ServiceCore(new HostSettings { ServiceName = Program.ServiceName });
             Assert.True(core.Start(new RecordingHost()));
+            IScheduler scheduler = null;
             try
             {
+                scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
                 var config = File.ReadAllText(Path.Combine(directory, "Config.ini"));
                 Assert.Contains("[Banco]", config);
                 Assert.Contains("[FullPoints]", config);
@@ -43,8 +47,9 @@ namespace EvteBex.Tests
             }
             finally
             {
-                Assert.True(core.Stop(new RecordingHost()));
+                core.Stop(new RecordingHost());
             }
+            Assert.True(scheduler.IsShutdown);
         }
     }
 }

@@ -6,6 +6,11 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("EvteBex.Tests.StandInsFramework", "EvteBex.Tests")]
 
 namespace EvteBex.Tests
 {
@@ -16,6 +21,7 @@ namespace EvteBex.Tests
     internal static class TestSupport
     {
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+        public static readonly List<Process> StandIns = new List<Process>();
         private static readonly Lazy<int> DatabasePort = new Lazy<int>(() => StartStandIn("SqlServer", Path.Combine(Path.GetTempPath(), $"evtebex-tests-{Guid.NewGuid():N}.db")));
 
         public static int FreePort()
@@ -33,7 +39,7 @@ namespace EvteBex.Tests
             var port = FreePort();
             var dll = Path.Combine(Root, "stubs", name, "bin", "Debug", "net10.0", name + ".dll");
             var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" \"{string.Join("\" \"", arguments)}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { try { process.Kill(); } catch (Exception) { } };
+            StandIns.Add(process);
             for (var tries = 0; ; tries++)
             {
                 try
@@ -96,6 +102,18 @@ namespace EvteBex.Tests
             {
                 process.WaitForExit();
             }
+        }
+    }
+
+    /// <summary>xunit's own end of the run: the stand-ins that the tests started end with it.</summary>
+    public class StandInsFramework : XunitTestFramework, IDisposable
+    {
+        public StandInsFramework(IMessageSink messageSink) : base(messageSink) { }
+
+        public new void Dispose()
+        {
+            TestSupport.StandIns.ForEach(process => process.Kill());
+            base.Dispose();
         }
     }
 }

@@ -119,8 +119,6 @@ namespace Topshelf
                         configurator.Before?.Invoke(install);
                         configurator.After?.Invoke(install);
                         return 0;
-                    case "uninstall":
-                        return 0;
                     default:
                         return configurator.RunService(new ConsoleHost());
                 }
