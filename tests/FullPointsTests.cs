@@ -13,10 +13,10 @@ namespace EvteBex.Tests
     {
         private static readonly Lazy<int> Portal = new Lazy<int>(() => TestSupport.StartStandIn("FullPoints", "TOKEN-FP"));
 
-        private static ServiceCore Start(string token, bool sendPoints, bool importAccounts)
+        private static ServiceCore Start(bool sendPoints, bool importAccounts)
         {
             TestSupport.WriteConfig($"[Owin]\nHost = localhost\nPort = {TestSupport.FreePort()}\n[Service]\nFullPoints = True\n" +
-                $"[FullPoints]\nUrlBase = http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction\nToken = {token}\n" +
+                $"[FullPoints]\nUrlBase = http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction\nToken = TOKEN-FP\n" +
                 $"SendPointsTransactions = {sendPoints}\nImportNewAccounts = {importAccounts}\n");
             var core = new ServiceCore(new HostSettings { ServiceName = Program.ServiceName });
             Assert.True(core.Start(null));
@@ -45,7 +45,7 @@ namespace EvteBex.Tests
                 TestSupport.Execute("INSERT INTO FULLPOINTS_ENVIOS_XML (REGISTRO, ENVIADO, NOME_CUSTOM_ACTION, PROCEDURE_POS_REQUEST, TSQL_GERAR_CONTEUDO_ENVIO, FULLPOINTS_TRANSACAO) VALUES (@p0, 'N', 'EnviarPontos', 'FULLPOINTS_POS_REQUEST', @p1, @p2)", row);
             }
 
-            var core = Start("TOKEN-FP", true, false);
+            var core = Start(true, false);
             try
             {
                 Assert.Equal("S", WaitForState(1, "S"));
@@ -69,7 +69,7 @@ namespace EvteBex.Tests
             var console = Console.Out;
             var output = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(output));
-            var core = Start("TOKEN-FP", false, true);
+            var core = Start(false, true);
             try
             {
                 var watch = Stopwatch.StartNew();
