@@ -8,8 +8,8 @@ using NLog;
 namespace EvteBex
 {
     /// <summary>
-    /// Stores a Reinf status query result. Unlike the eSocial version, it logs failures and returns
-    /// 0 instead of throwing.
+    /// Stores a Reinf status query result. Unlike the eSocial version, it logs failures before
+    /// throwing them on.
     /// </summary>
     public class ConsultaLoteRetornoReinfRepository : Context<ConsultaLoteRetorno>, IService<ConsultaLoteRetorno>
     {
@@ -19,8 +19,7 @@ namespace EvteBex
             try
             {
                 StringWriter writer = new StringWriter();
-                // Serialization happens inside the try block, so a null Eventos is logged and
-                // returns 0 instead of throwing.
+                // Serialization happens inside the try block, so a null Eventos is logged too.
                 XmlSerializer serializer = new XmlSerializer(AParam.Eventos.GetType());
                 serializer.Serialize(writer, AParam.Eventos);
 
@@ -42,8 +41,7 @@ namespace EvteBex
             catch (Exception ex)
             {
                 logger.Error(String.Format("Erro ao salvar o lote do ID {0} na procedure REINF_CONSULTA_RETORNO com o seguinte erro {1}", AParam.ID, ex.Message));
-                // Returning 0 hides the failure from the job, so it still counts as successful.
-                return 0;
+                throw;
             }
         }
     }

@@ -41,8 +41,8 @@ namespace EvteBex
             }
 
             // One client is built per distinct parameter set; the client dictionary is keyed only
-            // by Empresa_Usuaria, so two distinct sets for the same Empresa_Usuaria make the
-            // spdReinf constructor throw on the duplicate key.
+            // by Empresa_Usuaria, so of two distinct sets for the same Empresa_Usuaria the last
+            // one is used.
             IspdReinf srv = new spdReinf(ParametrosReinf.GroupBy(p=> new { p.Ambiente, p.Certificado, p.Empresa_Usuaria, p.Inscricao_Federal, p.Inscricao_Federal_Transmissor }).Select(g=>g.First()).ToList());
 
             // é necessário consultar o lote por lote

@@ -39,7 +39,7 @@ namespace EvteBex
 
             // Parameter sets are deduplicated here, but a company appearing with two different
             // certificates or environments still gives two sets with the same Empresa_Usuaria,
-            // which makes the spdReinf constructor throw.
+            // of which spdReinf keeps the last.
             IspdReinf srv = new spdReinf(ParametrosReinf.GroupBy(p => new { p.Ambiente, p.Certificado, p.Empresa_Usuaria, p.Inscricao_Federal, p.Inscricao_Federal_Transmissor }).Select(g => g.First()).ToList());
 
             // é necessário enviar o lote por lote

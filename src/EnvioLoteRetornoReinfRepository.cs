@@ -32,7 +32,7 @@ namespace EvteBex
             catch (Exception ex)
             {
                 logger.Error($"Erro ao salvar o lote do ID {AParam.ID} na procedure REINF_ENVIO_RETORNO com o seguinte erro {ex.Message}");
-                return 0;
+                throw;
             }
         }
 

@@ -53,13 +53,13 @@ namespace EvteBex
         /// </summary>
         private IntelipostResponse getRetornoApi(IntelipostSendIntegration order, string methodApi)
         {
-            // DataHoraEvento must have a value, or .Value throws before the try block is reached.
-            IntelipostRequest request = new IntelipostRequest() { order_number = order.Pedido, event_date = order.DataHoraEvento.Value.ToString("yyyy-MM-ddTHH:mm:ss") };
-            var json = JsonConvert.SerializeObject(request);
-            logger.Trace("JSON a enviar = [" + json + "]");
-
             try
             {
+                // An empty DataHoraEvento throws on .Value and is caught below like any other failure.
+                IntelipostRequest request = new IntelipostRequest() { order_number = order.Pedido, event_date = order.DataHoraEvento.Value.ToString("yyyy-MM-ddTHH:mm:ss") };
+                var json = JsonConvert.SerializeObject(request);
+                logger.Trace("JSON a enviar = [" + json + "]");
+
                 // The multi endpoints take a JSON array, so the single request object is wrapped
                 // in brackets, e.g. "[ {...} ]".
                 return Util.sendJson<IntelipostResponse>(ConfigHelper.GetConfigUrlIntelipost(), methodApi, Method.POST, "[ " + json + " ]", prepareHeaderIntelipost());

@@ -22,7 +22,7 @@ namespace EvteBex
 
             foreach (var p in AParamESocial)
             {
-                eSocial.Add(p.Empresa_Usuaria,new spdESocialClientX());
+                eSocial[p.Empresa_Usuaria] = new spdESocialClientX();
                 eSocial[p.Empresa_Usuaria].VersaoManual = VersaoManualKind.vm24;
                 eSocial[p.Empresa_Usuaria].DiretorioEsquemas = ConfigHelper.GetDirectoryEsquemaESocial();
                 eSocial[p.Empresa_Usuaria].DiretorioTemplates = ConfigHelper.GetDirectoryTemplateESocial();

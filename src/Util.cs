@@ -49,9 +49,10 @@ namespace EvteBex
 
         public static byte[] downloadFileByUrlLoadInMemory(string url)
         {
-            WebClient webClient = new WebClient();
-            
-            return webClient.DownloadData(url);
+            using (WebClient webClient = new WebClient())
+            {
+                return webClient.DownloadData(url);
+            }
         }
 
         public static bool dowloadFileByUrlInFolder(string url, string fileName)
@@ -66,6 +67,10 @@ namespace EvteBex
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                webClient.Dispose();
             }
         }
 

@@ -29,9 +29,9 @@ namespace EvteBex
 
             foreach (var itemParams in AParamReinf)
             {
-                // Dictionary.Add throws on a repeated Empresa_Usuaria, so callers must pass at
-                // most one parameter set per company.
-                reinf.Add(itemParams.Empresa_Usuaria, new spdReinfClientX());
+                // A repeated Empresa_Usuaria replaces the client built before it, so each company
+                // ends with the last parameter set given for it.
+                reinf[itemParams.Empresa_Usuaria] = new spdReinfClientX();
                 reinf[itemParams.Empresa_Usuaria].VersaoManual = VersaoManualKind.vm13;
                 reinf[itemParams.Empresa_Usuaria].DiretorioEsquemas = ConfigHelper.GetDirectoryEsquemaReinf();
                 reinf[itemParams.Empresa_Usuaria].DiretorioTemplates = ConfigHelper.GetDirectoryTemplateReinf();
@@ -125,8 +125,8 @@ namespace EvteBex
             loggerConsulta.Debug($"Consultando Reinf com o status {consultarLote.Status}");
             consultaLoteRetorno.Eventos = new List<ConsultaLoteRetornoEvento>();
             
-            // Eventos[i] assumes every earlier entry was added; a null entry at a lower index
-            // shifts the list and makes later indexing fail or hit the wrong event.
+            // A null entry is skipped; each event is filled through the entry just added to the
+            // list, while its number keeps its position in the response.
             for (int i = 0; i < consultarLote.Count(); i++)
             {
                 if (consultarLote[i] != null)
@@ -136,29 +136,28 @@ namespace EvteBex
                     consultaLoteRetorno.Eventos.Add(new ConsultaLoteRetornoEvento());
                     // Event and occurrence numbers are 1-based positions in the response, so index
                     // 0 becomes 1.
-                    consultaLoteRetorno.Eventos[i].Evento = i + 1;
-                    consultaLoteRetorno.Eventos[i].IdEvento = ev.IdEvento;
+                    consultaLoteRetorno.Eventos.Last().Evento = i + 1;
+                    consultaLoteRetorno.Eventos.Last().IdEvento = ev.IdEvento;
                     loggerConsulta.Debug($"IdEvento {ev.IdEvento}");
-                    consultaLoteRetorno.Eventos[i].NumeroRecibo = ev.NumeroRecibo == null ? "" : ev.NumeroRecibo;
+                    consultaLoteRetorno.Eventos.Last().NumeroRecibo = ev.NumeroRecibo == null ? "" : ev.NumeroRecibo;
                     loggerConsulta.Debug($"NumeroRecibo {(ev.NumeroRecibo == null ? "" : ev.NumeroRecibo)}");
-                    consultaLoteRetorno.Eventos[i].CodigoStatus = ev.cStat;
+                    consultaLoteRetorno.Eventos.Last().CodigoStatus = ev.cStat;
                     loggerConsulta.Debug($"CodigoStatus {ev.cStat}");
-                    consultaLoteRetorno.Eventos[i].Status = ev.Status;
+                    consultaLoteRetorno.Eventos.Last().Status = ev.Status;
                     loggerConsulta.Debug($"Status {ev.Status}");
-                    consultaLoteRetorno.Eventos[i].Ocorrencias = new List<ConsultaLoteRetornoOcorrencia>();
+                    consultaLoteRetorno.Eventos.Last().Ocorrencias = new List<ConsultaLoteRetornoOcorrencia>();
                     loggerConsulta.Debug($"Quantidade de ocorrencias capturados {ev.Count()}");
                     for (int j = 0; j < ev.Count(); j++)
                     {
-                        // The same index rule applies to occurrences: a null before the last entry
-                        // breaks Ocorrencias[j].
+                        // Occurrences follow the same rule as events.
                         if (ev[j] != null)
                         {
                             var oc = ev[j];
-                            consultaLoteRetorno.Eventos[i].Ocorrencias.Add(new ConsultaLoteRetornoOcorrencia());
-                            consultaLoteRetorno.Eventos[i].Ocorrencias[j].Ocorrencia = j + 1;
-                            consultaLoteRetorno.Eventos[i].Ocorrencias[j].Codigo = oc.Codigo;
+                            consultaLoteRetorno.Eventos.Last().Ocorrencias.Add(new ConsultaLoteRetornoOcorrencia());
+                            consultaLoteRetorno.Eventos.Last().Ocorrencias.Last().Ocorrencia = j + 1;
+                            consultaLoteRetorno.Eventos.Last().Ocorrencias.Last().Codigo = oc.Codigo;
                             loggerConsulta.Debug($"Codigo Ocorrencia {oc.Codigo}");
-                            consultaLoteRetorno.Eventos[i].Ocorrencias[j].Descricao = oc.Descricao;
+                            consultaLoteRetorno.Eventos.Last().Ocorrencias.Last().Descricao = oc.Descricao;
                             loggerConsulta.Debug($"Descricao Ocorrencia {oc.Descricao}");
                         }
                     }

@@ -57,10 +57,39 @@ namespace EvteBex.Tests
             }
             var rows = TestSupport.Rows("SELECT * FROM FULLPOINTS_ENVIOS_XML ORDER BY REGISTRO");
             Assert.Equal("<Pontos><Registro>1</Registro></Pontos>", rows[0]["CONTEUDO_ENVIO"]);
-            Assert.Contains("<Acao>Pontos</Acao>", (string)rows[0]["CONTEUDO_RETORNO"]);
+            Assert.Contains("<Acao>EnviarPontos</Acao>", (string)rows[0]["CONTEUDO_RETORNO"]);
             Assert.NotNull(rows[0]["DATA_ENVIO"]);
             Assert.Equal("N", rows[1]["ENVIADO"]);
             Assert.StartsWith("O conteúdo não é XML", (string)rows[2]["ERRO"]);
+        }
+
+        [Fact]
+        public void SendPointsTransactionsEndsTheRunWhenAFullBatchFails()
+        {
+            TestSupport.WriteConfig();
+            TestSupport.Execute("DELETE FROM FULLPOINTS_ENVIOS_XML");
+            foreach (var row in new[] { 1, 2 })
+            {
+                TestSupport.Execute("INSERT INTO FULLPOINTS_ENVIOS_XML (REGISTRO, ENVIADO, NOME_CUSTOM_ACTION, PROCEDURE_POS_REQUEST, TSQL_GERAR_CONTEUDO_ENVIO, FULLPOINTS_TRANSACAO) VALUES (@p0, 'N', 'EnviarPontos', 'FULLPOINTS_POS_REQUEST', 'SET @CONTEUDO_ENVIO = ''não é XML''', @p1)", row, "T" + row);
+            }
+
+            // Both rows fill a batch of two and both fail.
+            var scheduler = Quartz.Impl.StdSchedulerFactory.GetDefaultScheduler().Result;
+            scheduler.Start().Wait();
+            var job = Quartz.JobBuilder.Create<Jobs.FullPoints.SendPointsTransactions>().UsingJobData("ThreadCount", 2).UsingJobData("Token", "TOKEN-FP")
+                .UsingJobData("UrlBase", $"http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction").Build();
+            scheduler.ScheduleJob(job, Quartz.TriggerBuilder.Create().StartNow().Build()).Wait();
+            try
+            {
+                Assert.Equal("E", WaitForState(2, "E"));
+                var watch = Stopwatch.StartNew();
+                while (scheduler.GetCurrentlyExecutingJobs().Result.Count > 0 && watch.Elapsed.TotalSeconds < 10) Thread.Sleep(200);
+                Assert.Empty(scheduler.GetCurrentlyExecutingJobs().Result);
+            }
+            finally
+            {
+                scheduler.Shutdown().Wait();
+            }
         }
 
         [Fact]

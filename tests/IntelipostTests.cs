@@ -20,16 +20,18 @@ namespace EvteBex.Tests
             {
                 TestSupport.Execute("INSERT INTO INTELISPOST_SEND_INTEGRATION (ID, PEDIDO, TIPO_OPERACAO, STATUS, DATA_HORA_EVENTO, NUMERO_VOLUME) VALUES (@p0, @p1, @p2, 'N', '2026-12-10 10:00:00', @p3)", row);
             }
+            // A row with no event date stays pending and does not stop the rows after it.
+            TestSupport.Execute("INSERT INTO INTELISPOST_SEND_INTEGRATION (ID, PEDIDO, TIPO_OPERACAO, STATUS) VALUES (0, 'P050', 1, 'N')");
             TestSupport.Execute("INSERT INTO INTELIPOST_ATRIBUTOS (REGISTRO, NOME, VALOR) VALUES (4, 'IMPRESSORA', 'ZEBRA-01'), (5, 'OUTRO', 'x')");
 
             new IntelipostJob().Execute(null).Wait();
 
             var sent = TestSupport.Rows("SELECT * FROM INTELISPOST_SEND_INTEGRATION ORDER BY ID");
-            Assert.Equal(new[] { "S", "S", "N", "S", "N", "N" }, sent.Select(r => (string)r["STATUS"]));
-            Assert.NotNull(sent[0]["DATA_INTEGRACAO"]);
-            Assert.Equal("order_number é obrigatório.", sent[2]["ERRO"]);
-            Assert.Contains("IMPRESSORA", (string)sent[4]["ERRO"]);
-            Assert.Null(sent[5]["DATA_INTEGRACAO"]);
+            Assert.Equal(new[] { "N", "S", "S", "N", "S", "N", "N" }, sent.Select(r => (string)r["STATUS"]));
+            Assert.NotNull(sent[1]["DATA_INTEGRACAO"]);
+            Assert.Equal("order_number é obrigatório.", sent[3]["ERRO"]);
+            Assert.Contains("IMPRESSORA", (string)sent[5]["ERRO"]);
+            Assert.Null(sent[6]["DATA_INTEGRACAO"]);
             var label = TestSupport.Rows("SELECT * FROM ROBOS_ETIQUETAS").Single();
             Assert.Equal("P300.pdf", label["NOME_ARQUIVO"]);
             Assert.Equal("ZEBRA-01", label["IMPRESSORA"]);

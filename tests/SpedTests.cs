@@ -20,6 +20,8 @@ namespace EvteBex.Tests
                 new object[] { 3, 30, "11.222.333/0001-81", "EMPRESA TESTE LTDA", "isto não é TX2" },
                 new object[] { 4, 40, "11.222.333/0001-81", "CERTIFICADO QUE NAO EXISTE", Tx2 },
                 new object[] { 5, 50, "11.222.333/0001-80", "EMPRESA TESTE LTDA", Tx2 },
+                // The first row's company again, with its registration written another way.
+                new object[] { 6, 10, "11222333000181", "EMPRESA TESTE LTDA", Tx2 },
             };
             foreach (var row in rows)
             {
@@ -32,7 +34,7 @@ namespace EvteBex.Tests
             send.Execute(null).Wait();
 
             var sent = TestSupport.Rows($"SELECT * FROM {table} ORDER BY ID");
-            foreach (var good in new[] { sent[0], sent[1], sent[4] })
+            foreach (var good in new[] { sent[0], sent[1], sent[4], sent[5] })
             {
                 Assert.StartsWith("<", (string)good["XML_TX2"]);
                 Assert.Contains("<Signature", (string)good["XML_ASSINADO"]);
@@ -46,7 +48,7 @@ namespace EvteBex.Tests
             query.Execute(null).Wait();
 
             var queried = TestSupport.Rows($"SELECT * FROM {table} ORDER BY ID");
-            foreach (var row in new[] { queried[0], queried[1], queried[4] })
+            foreach (var row in new[] { queried[0], queried[1], queried[4], queried[5] })
             {
                 Assert.Equal("P" + row["LOTE"], row["PROTOCOLO"]);
                 Assert.Equal("Processado", row["STATUS"]);

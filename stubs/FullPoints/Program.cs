@@ -1,7 +1,7 @@
 // Stand-in for the FullPoints portal (a remote service, not reachable here): a small HTTP server on
-// 127.0.0.1 that takes POST {UrlBase}?api-version=1.0 with "Authorization: Bearer <token>". A wrong
-// token is refused; otherwise the reply is made from the XML that it received:
-//   <Resposta><Sucesso>true</Sucesso><Acao>{root element}</Acao><Itens>{child elements}</Itens></Resposta>
+// 127.0.0.1 that takes POST {UrlBase}/{custom action}?api-version=1.0 with "Authorization: Bearer <token>".
+// A wrong token is refused; otherwise the reply names the action and counts the XML that it received:
+//   <Resposta><Sucesso>true</Sucesso><Acao>{custom action}</Acao><Itens>{child elements}</Itens></Resposta>
 // and, when the token is wrong or the body is not XML,
 //   <Resposta><Sucesso>false</Sucesso><Mensagem>{reason}</Mensagem></Resposta>
 // Usage: FullPoints <token> [port]
@@ -37,7 +37,7 @@ while (true)
         try
         {
             var xml = XElement.Parse(body);
-            (status, reply) = (200, $"<Resposta><Sucesso>true</Sucesso><Acao>{xml.Name.LocalName}</Acao><Itens>{xml.Elements().Count()}</Itens></Resposta>");
+            (status, reply) = (200, $"<Resposta><Sucesso>true</Sucesso><Acao>{request.Url.Segments.Last()}</Acao><Itens>{xml.Elements().Count()}</Itens></Resposta>");
         }
         catch (Exception e)
         {

@@ -74,8 +74,9 @@ namespace EvteBex.Jobs.FullPoints
 					}
 
 					// A full batch may mean more rows are waiting, so another pass is made; a
-					// short or empty batch means none remain.
-					if (LinhasXmlPendentes.Count < ThreadCount)
+					// short or empty batch means none remain. A row that failed would be read again
+					// at once, so a failure ends the run and the next trigger retries it.
+					if (LinhasXmlPendentes.Count < ThreadCount || LinhasXmlPendentes.Any(l => l.ENVIADO == "E"))
 					{
 						Terminou = true;
 					}
@@ -126,8 +127,15 @@ namespace EvteBex.Jobs.FullPoints
 				finally
 				{
 					// Runs on success and on failure, so the final state, the reply and any error
-					// are always written.
-					dbcontext.SaveChanges();
+					// are written; a save that fails again is logged and the run goes on.
+					try
+					{
+						dbcontext.SaveChanges();
+					}
+					catch (Exception ex)
+					{
+						logger.Error(ex, $"Erro ao gravar a transação {FullPointsTransaction.REGISTRO}.({ex.Message})");
+					}
 				}
 			}
 		}
@@ -169,9 +177,9 @@ namespace EvteBex.Jobs.FullPoints
 
 		private string ExecuteCustomAction(string NomeCustomAction, string Body)
 		{
-			// Each call posts to UrlBase with api-version=1.0 and the bearer token; the status
-			// code is not checked here, only the body is returned.
-			var restClient = new RestClient($"{UrlBase}?api-version=1.0");
+			// Each call posts to UrlBase/{custom action} with api-version=1.0 and the bearer token;
+			// the status code is not checked here, only the body is returned.
+			var restClient = new RestClient($"{UrlBase}/{NomeCustomAction}?api-version=1.0");
 			var request = new RestRequest(Method.POST);
 			request.RequestFormat = DataFormat.Xml;
 			request.AddHeader("Authorization", $"Bearer {Token}");
