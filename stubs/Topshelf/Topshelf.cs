@@ -98,6 +98,9 @@ namespace Topshelf
             new Thread(() => { UnixSignal.WaitAny(signals); Stop(); }) { IsBackground = true }.Start();
             stopRequested.WaitOne();
             service.Stopped(instance, this);
+            // The process ends here, as a service's does once it has stopped; Mono would otherwise
+            // wait for ever on a job that is still in an HTTP call.
+            Environment.Exit(0);
             return 0;
         }
     }
