@@ -12,11 +12,13 @@ namespace EvteBex.Tests
     public class FullPointsTests
     {
         private static readonly Lazy<int> Portal = new Lazy<int>(() => TestSupport.StartStandIn("FullPoints", "TOKEN-FP"));
+        private static string UrlBase => $"http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction";
+        private const string InsertRow = "INSERT INTO FULLPOINTS_ENVIOS_XML (REGISTRO, ENVIADO, NOME_CUSTOM_ACTION, PROCEDURE_POS_REQUEST, TSQL_GERAR_CONTEUDO_ENVIO, FULLPOINTS_TRANSACAO) VALUES (@p0, 'N', 'EnviarPontos', 'FULLPOINTS_POS_REQUEST', @p1, @p2)";
 
         private static ServiceCore Start(bool sendPoints, bool importAccounts)
         {
             TestSupport.WriteConfig($"[Owin]\nHost = localhost\nPort = {TestSupport.FreePort()}\n[Service]\nFullPoints = True\n" +
-                $"[FullPoints]\nUrlBase = http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction\nToken = TOKEN-FP\n" +
+                $"[FullPoints]\nUrlBase = {UrlBase}\nToken = TOKEN-FP\n" +
                 $"SendPointsTransactions = {sendPoints}\nImportNewAccounts = {importAccounts}\n");
             var core = new ServiceCore(new HostSettings { ServiceName = Program.ServiceName });
             Assert.True(core.Start(null));
@@ -42,7 +44,7 @@ namespace EvteBex.Tests
             const string content = "SET @CONTEUDO_ENVIO = (SELECT '<Pontos><Registro>' || REGISTRO || '</Registro></Pontos>' FROM FULLPOINTS_ENVIOS_XML WHERE REGISTRO = {0})";
             foreach (var row in new[] { new object[] { 1, string.Format(content, 1), "T1" }, new object[] { 2, string.Format(content, 2), "T1" }, new object[] { 3, "SET @CONTEUDO_ENVIO = 'não é XML'", "T2" } })
             {
-                TestSupport.Execute("INSERT INTO FULLPOINTS_ENVIOS_XML (REGISTRO, ENVIADO, NOME_CUSTOM_ACTION, PROCEDURE_POS_REQUEST, TSQL_GERAR_CONTEUDO_ENVIO, FULLPOINTS_TRANSACAO) VALUES (@p0, 'N', 'EnviarPontos', 'FULLPOINTS_POS_REQUEST', @p1, @p2)", row);
+                TestSupport.Execute(InsertRow, row);
             }
 
             var core = Start(true, false);
@@ -70,14 +72,13 @@ namespace EvteBex.Tests
             TestSupport.Execute("DELETE FROM FULLPOINTS_ENVIOS_XML");
             foreach (var row in new[] { 1, 2 })
             {
-                TestSupport.Execute("INSERT INTO FULLPOINTS_ENVIOS_XML (REGISTRO, ENVIADO, NOME_CUSTOM_ACTION, PROCEDURE_POS_REQUEST, TSQL_GERAR_CONTEUDO_ENVIO, FULLPOINTS_TRANSACAO) VALUES (@p0, 'N', 'EnviarPontos', 'FULLPOINTS_POS_REQUEST', 'SET @CONTEUDO_ENVIO = ''não é XML''', @p1)", row, "T" + row);
+                TestSupport.Execute(InsertRow, row, "SET @CONTEUDO_ENVIO = 'não é XML'", "T" + row);
             }
 
             // Both rows fill a batch of two and both fail.
             var scheduler = Quartz.Impl.StdSchedulerFactory.GetDefaultScheduler().Result;
             scheduler.Start().Wait();
-            var job = Quartz.JobBuilder.Create<Jobs.FullPoints.SendPointsTransactions>().UsingJobData("ThreadCount", 2).UsingJobData("Token", "TOKEN-FP")
-                .UsingJobData("UrlBase", $"http://127.0.0.1:{Portal.Value}/api/ExecuteCustomAction/ExecuteAction").Build();
+            var job = Quartz.JobBuilder.Create<Jobs.FullPoints.SendPointsTransactions>().UsingJobData("ThreadCount", 2).UsingJobData("Token", "TOKEN-FP").UsingJobData("UrlBase", UrlBase).Build();
             scheduler.ScheduleJob(job, Quartz.TriggerBuilder.Create().StartNow().Build()).Wait();
             try
             {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using Quartz;
 using Quartz.Impl;
 using Topshelf;
 using Topshelf.Runtime;
@@ -29,10 +28,9 @@ namespace EvteBex.Tests
 
             var core = new ServiceCore(new HostSettings { ServiceName = Program.ServiceName });
             Assert.True(core.Start(new RecordingHost()));
-            IScheduler scheduler = null;
+            var scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             try
             {
-                scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
                 var config = File.ReadAllText(Path.Combine(directory, "Config.ini"));
                 Assert.Contains("[Banco]", config);
                 Assert.Contains("[FullPoints]", config);
