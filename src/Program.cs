@@ -16,7 +16,7 @@ namespace EvteBex
         private static Logger logger = LogManager.GetLogger("CoreService");
         private static LogifyAlert client;
         public static ServiceCore CurrentWindowsServiceCore;
-        [STAThreadAttribute]
+        [STAThread]
         private static void Main(string[] args)
         {
             HostFactory.Run(x =>

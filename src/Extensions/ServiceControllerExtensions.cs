@@ -24,7 +24,7 @@ public static class ServiceControllerExtensions
 	{
 		service.Refresh();
 
-		return ServiceController.GetServices().Where((System.ServiceProcess.ServiceController s) => s.ServiceName == ServiceName).FirstOrDefault<System.ServiceProcess.ServiceController>() != null;
+		return ServiceController.GetServices().Where(s => s.ServiceName == ServiceName).FirstOrDefault() != null;
 
 	}
 

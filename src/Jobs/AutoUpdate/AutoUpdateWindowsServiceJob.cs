@@ -4,7 +4,7 @@ using Quartz;
 
 namespace EvteBex.Jobs.AutoUpdate
 {
-    [DisallowConcurrentExecutionAttribute]
+    [DisallowConcurrentExecution]
     public class AutoUpdateWindowsServiceJob : IJob
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("AutoUpdate");

@@ -20,7 +20,7 @@ namespace EvteBex.Jobs.FullPoints
 	/// Quartz never runs two instances of this job at once, so one batch is never sent twice by
 	/// overlapping runs.
 	/// </summary>
-	[DisallowConcurrentExecutionAttribute]
+	[DisallowConcurrentExecution]
 	public class SendPointsTransactions : IJob
 	{
 		/// <summary>
@@ -156,10 +156,10 @@ namespace EvteBex.Jobs.FullPoints
 				cmd.CommandText = PendingRow.TSQL_GERAR_CONTEUDO_ENVIO;
 				SqlParameter param = cmd.CreateParameter();
 				param.ParameterName = "CONTEUDO_ENVIO";
-				param.SqlDbType = System.Data.SqlDbType.NVarChar;
+				param.SqlDbType = SqlDbType.NVarChar;
 				// A size of -1 means NVARCHAR(MAX), so long XML is not cut short.
 				param.Size = -1;
-				param.Direction = System.Data.ParameterDirection.Output;
+				param.Direction = ParameterDirection.Output;
 				cmd.Parameters.Add(param);
 
 				cmd.ExecuteNonQuery();
