@@ -9,8 +9,7 @@ namespace EvteBex
         {
             // The pending batches come from a stored procedure, not a table query, so its result
             // columns must match the EnvioLotePendente mapping.
-            var lote = DbSet.SqlQuery("REINF_ENVIOS_LOTES_PENDENTES").ToList();
-            return lote;
+            return DbSet.SqlQuery("REINF_ENVIOS_LOTES_PENDENTES").ToList();
         }
 
     }

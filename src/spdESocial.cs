@@ -73,7 +73,7 @@ namespace EvteBex
                 catch (Exception e)
                 {
                     loggerEnvio.Error($"{e.Message}");
-                    retorno.Mensagem_Erro = e.Message.ToString();
+                    retorno.Mensagem_Erro = e.Message;
                 }
                
             }
@@ -90,7 +90,7 @@ namespace EvteBex
             catch (Exception e)
             {
                 loggerEnvio.Error($"{e.Message}");
-                retorno.Mensagem_Erro = e.Message.ToString();
+                retorno.Mensagem_Erro = e.Message;
             }
             return retorno;
         }

@@ -89,7 +89,7 @@ namespace EvteBex
                 catch (Exception ex)
                 {
                     loggerEnvio.Error($"{ex.Message}");
-                    ret.Mensagem_Erro = ex.Message.ToString();
+                    ret.Mensagem_Erro = ex.Message;
                 }
             }
             return ret;
@@ -107,7 +107,7 @@ namespace EvteBex
             catch (Exception ex)
             {
                 loggerEnvio.Error($"{ex.Message}");
-                envioLoteRetorno.Mensagem_Erro = ex.Message.ToString();
+                envioLoteRetorno.Mensagem_Erro = ex.Message;
             }
             return envioLoteRetorno;
 

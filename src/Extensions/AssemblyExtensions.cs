@@ -15,7 +15,6 @@ namespace EvteBex.Extensions
 
 		public static string Version(this Assembly assembly)
 		{
-			string version = string.Empty;
 			var versionAssembly = assembly.GetName().Version;
 			if (versionAssembly != null)
 				return versionAssembly.ToString();

@@ -92,7 +92,6 @@ namespace EvteBex.Jobs.FullPoints
 		private void SendOneTransaction(FULLPOINTS_ENVIOS_XML FullPointsTransaction)
 		{
 			string ConteudoEnviar = null;
-			string ConteudoRetornado = null;
 			using (PBSModel dbcontext = PBSModel.Create())
 			{
 				try
@@ -112,10 +111,9 @@ namespace EvteBex.Jobs.FullPoints
 					// the request.
 					dbcontext.SaveChanges();
 
-					ConteudoRetornado = ExecuteCustomAction(FullPointsTransaction.NOME_CUSTOM_ACTION, ConteudoEnviar);
-					FullPointsTransaction.CONTEUDO_RETORNO = ConteudoRetornado;
+					FullPointsTransaction.CONTEUDO_RETORNO = ExecuteCustomAction(FullPointsTransaction.NOME_CUSTOM_ACTION, ConteudoEnviar);
 
-					var result = ExecuteProcedurePosCustomAction(FullPointsTransaction, dbcontext);
+					ExecuteProcedurePosCustomAction(FullPointsTransaction, dbcontext);
 				}
 				catch (Exception ex)
 				{
@@ -185,9 +183,7 @@ namespace EvteBex.Jobs.FullPoints
 			request.AddHeader("Authorization", $"Bearer {Token}");
 			request.AddParameter("application/xml", Body, ParameterType.RequestBody);
 
-			var Result = restClient.Execute(request);
-
-			return Result.Content.ToString();
+			return restClient.Execute(request).Content.ToString();
 		}
 
 		private int ExecuteProcedurePosCustomAction(FULLPOINTS_ENVIOS_XML PendingRow, PBSModel dbcontext)
@@ -282,9 +278,7 @@ FROM
 	ON A.REGISTRO = B.MENOR_REGISTRO_PENDENTE
 ";
 
-			var Result = DbContext.Database.SqlQuery<FULLPOINTS_ENVIOS_XML>(GetPendenteSql, new SqlParameter("@TOP", Top)).ToList();
-
-			return Result;
+			return DbContext.Database.SqlQuery<FULLPOINTS_ENVIOS_XML>(GetPendenteSql, new SqlParameter("@TOP", Top)).ToList();
 		}
 
 	}
