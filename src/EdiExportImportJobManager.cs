@@ -81,8 +81,8 @@ namespace EvteBex
 
                 // GroupContains is a substring match, so any group whose name contains this text
                 // is also scanned and can have its jobs deleted.
-                var empresjobKeys = GroupMatcher<JobKey>.GroupContains(EdiExportImportJobGroupName);
-                var jobKeys = await scheduler.GetJobKeys(empresjobKeys);
+                var ediJobsGroupMatcher = GroupMatcher<JobKey>.GroupContains(EdiExportImportJobGroupName);
+                var jobKeys = await scheduler.GetJobKeys(ediJobsGroupMatcher);
                 foreach (var jobKey in jobKeys)
                 {
                     if (context.CancellationToken.IsCancellationRequested)
