@@ -4,7 +4,7 @@
 # AssinarEvento looks for it. Does nothing when the store already holds one. Usage: make-certificate.sh NAME
 set -euo pipefail
 name="$1"
-if certmgr -list -c My 2>/dev/null | grep -qF "CN=$name"; then exit 0; fi
+if certmgr -list -c My 2>/dev/null | grep -F "CN=$name" >/dev/null; then exit 0; fi
 dir=$(mktemp -d)
 openssl req -x509 -newkey rsa:2048 -nodes -keyout "$dir/key.pem" -out "$dir/cert.pem" -days 3650 -subj "/CN=$name" 2>/dev/null
 # Mono reads PKCS#12 with these older algorithms only.
